@@ -29,8 +29,9 @@ namespace UpdateServer
 					}
 					string path = request[1].StartsWith("/") ? request[1] : new Uri(request[1]).AbsolutePath;
 					string file = Path.Combine(args[1], Uri.UnescapeDataString(path).TrimStart('/'));
-					string status = File.Exists(file) ? "200 OK" : "404 Not Found";
-					byte[] body = File.Exists(file) ? File.ReadAllBytes(file) : Encoding.ASCII.GetBytes(status);
+					bool found = File.Exists(file);
+					string status = found ? "200 OK" : "404 Not Found";
+					byte[] body = found ? File.ReadAllBytes(file) : Encoding.ASCII.GetBytes(status);
 					Console.WriteLine(request[0] + " " + request[1] + " " + status);
 					byte[] head = Encoding.ASCII.GetBytes("HTTP/1.0 " + status + "\r\nContent-Type: text/plain\r\nContent-Length: "
 						+ body.Length + "\r\nConnection: close\r\n\r\n");
