@@ -23,7 +23,7 @@ namespace MLP
 
 		public void Uninitialize ()
 		{
-		
+			frmMain.Dispose();
 		}
 
 		public void Configure()
@@ -100,8 +100,8 @@ namespace MLP
 		public static void Register(Type t) 
 		{
 			RegistrationServices regSrv = new RegistrationServices();
-			// Registration needs write access to HKLM and throws if this key does not exist yet.
-			RegistryKey rk = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Patchou\MsgPlus2\RegisteredPlugins", true);
+			// Registration needs write access to HKLM; the key is created if it does not exist yet.
+			RegistryKey rk = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Patchou\MsgPlus2\RegisteredPlugins");
 			rk.SetValue(t.Name, regSrv.GetProgIdForType(t));
 			rk.Close();
 		}

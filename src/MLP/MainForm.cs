@@ -256,6 +256,7 @@ namespace MLP
 			{
 				comboBox1.Items.Add(s);
 			}
+			key.Close();
 		}
 
 		void checkVersion()
@@ -303,6 +304,7 @@ namespace MLP
 							}
 						}
 					} 
+					reader.Close();
 				}
 			}
 			catch( Exception ex)
@@ -359,9 +361,9 @@ namespace MLP
 								iCount++;						
 								songTitleKey.SetValue("Count", iCount.ToString());
 								songTitleKey.SetValue("LastPlayed", System.DateTime.Now);
-								songTitleKey.Close();						
 								done = true;
 							}
+							songTitleKey.Close();
 						}
 						// A new track key is named Track plus LastID + 1, so a contact with LastID
 						// 3 gets Track4 and LastID becomes 4.
@@ -384,12 +386,13 @@ namespace MLP
 							myKey.SetValue("Artist", thisArtist);
 							myKey.SetValue("LastPlayed", System.DateTime.Now);
 							trackCountKey.SetValue("LastID", lastID.ToString()); 
-							trackCountKey.Close();
 							myKey.Close();						
 							done = true;
 						}
+						trackCountKey.Close();
 					}
 				}
+				key.Close();
 				// Reached only when no subkey matched the contact, so it starts that contact at
 				// Track1 with LastID 1.
 				if( done == false )
@@ -538,6 +541,8 @@ namespace MLP
 				// Each Reload runs LoadMe again and creates another socket with its own handler,
 				// so plays may be logged twice, as the warning text says.
 				myRawSock = new RawSocket();
+				// Disposing the form (Uninitialize) closes this socket and those of earlier loads
+				this.Disposed += new EventHandler(myRawSock.Shutdown);
 				myRawSock.CreateAndBindSocket(strIPAddress);
 				myRawSock.PacketArrival += new RawSocket.PacketArrivedEventHandler(this.DataArrival);
 				myRawSock.KeepRunning = true;
@@ -701,6 +706,11 @@ namespace MLP
 		private void comboBox1_SelectedIndexChanged(object sender, System.EventArgs e)
 		{
 			string s;
+			// populateCombo clears the items, which leaves nothing selected
+			if( comboBox1.SelectedItem == null )
+			{
+				return;
+			}
 			s = comboBox1.SelectedItem.ToString();
 			// The first combo entry is the localized "Current Status" text, which brings back the
 			// live log; any other entry is a contact key name.
@@ -723,10 +733,12 @@ namespace MLP
 		private void button1_Click(object sender, System.EventArgs e)
 		{
 			
-			// The answer to this first box is ignored; only the second box decides whether to
-			// reload.
-			MessageBox.Show(this, language[20] ,
-			language[21], MessageBoxButtons.OKCancel, MessageBoxIcon.Information);
+			// Cancel on either box leaves the capture as it is.
+			if( MessageBox.Show(this, language[20] ,
+			language[21], MessageBoxButtons.OKCancel, MessageBoxIcon.Information) != DialogResult.OK )
+			{
+				return;
+			}
 
 			DialogResult dr = MessageBox.Show(this, language[22] + "\n\n" + language[23],
 				language[21], MessageBoxButtons.OKCancel, MessageBoxIcon.Information);

@@ -37,10 +37,29 @@ namespace MLP
 			socket.BeginReceive(buffer, 0, buffer.Length, SocketFlags.None, new AsyncCallback(OnReceive), null);
 		}
 
+		/// <summary>Stops receiving and closes the socket; a handler for its owner's Disposed event.</summary>
+		public void Shutdown(object sender, EventArgs e)
+		{
+			KeepRunning = false;
+			if (socket != null) // null when CreateAndBindSocket failed
+			{
+				socket.Close();
+			}
+		}
+
 		private void OnReceive(IAsyncResult ar)
 		{
+			int received;
+			try
+			{
+				received = socket.EndReceive(ar);
+			}
+			catch (ObjectDisposedException)
+			{
+				return; // Shutdown closed the socket
+			}
 			PacketArrivedEventArgs e = new PacketArrivedEventArgs();
-			e.ReceiveBuffer = new byte[socket.EndReceive(ar)];
+			e.ReceiveBuffer = new byte[received];
 			Array.Copy(buffer, e.ReceiveBuffer, e.ReceiveBuffer.Length);
 			if (PacketArrival != null)
 			{

@@ -55,6 +55,23 @@ namespace MLP.Tests
 		}
 
 		[Fact]
+		public void AnUnloadedPluginNoLongerCaptures()
+		{
+			MLPPlugin unloaded = Plugins.Start("English");
+			Host.OnUI(() => { unloaded.Uninitialize(); return null; });
+
+			MsnServer.Program.Main(new[] { "erin@example.com", "Tune", "Band" });
+			for (int wait = 0; wait < 100 && Value(@"erin@example.com\Track1", "Count") == null; wait++)
+			{
+				Thread.Sleep(100);
+			}
+			Thread.Sleep(1000);
+
+			Assert.Equal("1", Value(@"erin@example.com\Track1", "Count"));
+			Assert.Equal("1", Value("erin@example.com", "LastID"));
+		}
+
+		[Fact]
 		public void PickingAContactListsItsSongsAndTheStatusEntryBringsTheLogBack()
 		{
 			Plugins.AddData(plugin.frmMain, "carol@example.com", "Tune", "Band");
