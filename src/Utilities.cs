@@ -48,57 +48,54 @@ public class Utilities
     /// </summary>
     public static bool AddEventEntry(string sUser, string sEvent)
     {
-        MPL_EVENTLOG_INFO mplE_EVENTLOG_INFO = new MPL_EVENTLOG_INFO();
-        mplE_EVENTLOG_INFO.nReserved = 0;
-        GCHandle gCHandle = new GCHandle();
-        GCHandle gCHandle2 = new GCHandle();
+        MPL_EVENTLOG_INFO eventLogInfo = new MPL_EVENTLOG_INFO();
+        eventLogInfo.nReserved = 0;
+        GCHandle userHandle = new GCHandle();
+        GCHandle eventHandle = new GCHandle();
 
         if (sUser.Length < 1)
         {
-            mplE_EVENTLOG_INFO.sUser = 0;
+            eventLogInfo.sUser = 0;
         }
         else 
         {
             // Pinning keeps the string from moving while its address sits in the struct; the
             // address is truncated to 32 bits, so this only holds in a 32-bit process.
-            gCHandle = GCHandle.Alloc(sUser, GCHandleType.Pinned);
-            mplE_EVENTLOG_INFO.sUser = gCHandle.AddrOfPinnedObject().ToInt32();
+            userHandle = GCHandle.Alloc(sUser, GCHandleType.Pinned);
+            eventLogInfo.sUser = userHandle.AddrOfPinnedObject().ToInt32();
         }
 
         if (sEvent.Length < 1)
         {
-            mplE_EVENTLOG_INFO.sEvent = 0;
+            eventLogInfo.sEvent = 0;
         }
         else
         {
-            gCHandle2 = GCHandle.Alloc(sEvent, GCHandleType.Pinned);
-            mplE_EVENTLOG_INFO.sEvent = gCHandle2.AddrOfPinnedObject().ToInt32();
+            eventHandle = GCHandle.Alloc(sEvent, GCHandleType.Pinned);
+            eventLogInfo.sEvent = eventHandle.AddrOfPinnedObject().ToInt32();
         }
 
-        int num;
-        GCHandle gCHandle3;
-
-        num = RegisterWindowMessage("MessengerPlus_AddEventLog");
+        int messageId = RegisterWindowMessage("MessengerPlus_AddEventLog");
         // Alloc boxes a copy of the struct, so the fields must all be set before this line; later
         // changes to the local would not be sent.
-        gCHandle3 = GCHandle.Alloc(mplE_EVENTLOG_INFO, GCHandleType.Pinned);
+        GCHandle infoHandle = GCHandle.Alloc(eventLogInfo, GCHandleType.Pinned);
         // Broadcasting with SendMessage blocks until every top-level window has handled the
         // message, so the pinned strings and struct stay valid for the whole call and may only be
         // freed after it returns.
-        SendMessage(65535, num, gCHandle3.AddrOfPinnedObject().ToInt32(), 1);
+        SendMessage(HWND_BROADCAST, messageId, infoHandle.AddrOfPinnedObject().ToInt32(), 1);
 
         // A nonzero field marks the handle as allocated; empty strings left their field at 0 and
         // their default GCHandle must not be freed.
-        if (mplE_EVENTLOG_INFO.sEvent != 0)
+        if (eventLogInfo.sEvent != 0)
         {
-            gCHandle2.Free();
+            eventHandle.Free();
         }
-        if (mplE_EVENTLOG_INFO.sUser != 0)
+        if (eventLogInfo.sUser != 0)
         {
-            gCHandle.Free();
+            userHandle.Free();
         }
         
-        gCHandle3.Free();
+        infoHandle.Free();
         return true;
     }
 
@@ -114,74 +111,71 @@ public class Utilities
             sMessage = sMessage.Substring(0, 255);
         }
 
-        MPL_TOAST_INFO mplT_TOAST_INFO = new MPL_TOAST_INFO();
-        mplT_TOAST_INFO.nReserved = 0;
-        GCHandle gCHandle = new GCHandle();
-        GCHandle gCHandle2 = new GCHandle();
-        GCHandle gCHandle3 = new GCHandle();
+        MPL_TOAST_INFO toastInfo = new MPL_TOAST_INFO();
+        toastInfo.nReserved = 0;
+        GCHandle titleHandle = new GCHandle();
+        GCHandle programHandle = new GCHandle();
+        GCHandle messageHandle = new GCHandle();
 
         if (sTitle.Length < 1)
         {
-            mplT_TOAST_INFO.sTitle = 0;
+            toastInfo.sTitle = 0;
         }
         else
         {
-            gCHandle = GCHandle.Alloc(sTitle, GCHandleType.Pinned);
-            mplT_TOAST_INFO.sTitle = gCHandle.AddrOfPinnedObject().ToInt32();
+            titleHandle = GCHandle.Alloc(sTitle, GCHandleType.Pinned);
+            toastInfo.sTitle = titleHandle.AddrOfPinnedObject().ToInt32();
         }
 
         if (sProgram.Length < 1)
         {
-            mplT_TOAST_INFO.sProgram = 0;
+            toastInfo.sProgram = 0;
         }
         else
         {
-            gCHandle2 = GCHandle.Alloc(sProgram, GCHandleType.Pinned);
-            mplT_TOAST_INFO.sProgram = gCHandle2.AddrOfPinnedObject().ToInt32();
+            programHandle = GCHandle.Alloc(sProgram, GCHandleType.Pinned);
+            toastInfo.sProgram = programHandle.AddrOfPinnedObject().ToInt32();
         }
 
         if (sMessage.Length < 1)
         {
-            mplT_TOAST_INFO.sMessage = 0;
+            toastInfo.sMessage = 0;
         }
         else
         {
-            gCHandle3 = GCHandle.Alloc(sMessage, GCHandleType.Pinned);
-            mplT_TOAST_INFO.sMessage = gCHandle3.AddrOfPinnedObject().ToInt32();
+            messageHandle = GCHandle.Alloc(sMessage, GCHandleType.Pinned);
+            toastInfo.sMessage = messageHandle.AddrOfPinnedObject().ToInt32();
         }
 
         if (bPlaySound)
         {
             // Only zero or -1 is ever stored here; -1 stands for playing a sound, not for a file
             // name pointer.
-            mplT_TOAST_INFO.sSoundFile = -1;
+            toastInfo.sSoundFile = -1;
         }
         else
         {
-            mplT_TOAST_INFO.sSoundFile = 0;
+            toastInfo.sSoundFile = 0;
         }
 
-        int num;
-        GCHandle gCHandle4;
+        int messageId = RegisterWindowMessage("MessengerPlus_DisplayToast");
+        GCHandle infoHandle = GCHandle.Alloc(toastInfo, GCHandleType.Pinned);
+        SendMessage(HWND_BROADCAST, messageId, infoHandle.AddrOfPinnedObject().ToInt32(), 1);
 
-        num = RegisterWindowMessage("MessengerPlus_DisplayToast");
-        gCHandle4 = GCHandle.Alloc(mplT_TOAST_INFO, GCHandleType.Pinned);
-        SendMessage(65535, num, gCHandle4.AddrOfPinnedObject().ToInt32(), 1);
-
-        if (mplT_TOAST_INFO.sTitle != 0)
+        if (toastInfo.sTitle != 0)
         {
-            gCHandle.Free();
+            titleHandle.Free();
         }
-        if (mplT_TOAST_INFO.sProgram != 0)
+        if (toastInfo.sProgram != 0)
         {
-            gCHandle2.Free();
+            programHandle.Free();
         }
-        if (mplT_TOAST_INFO.sMessage != 0)
+        if (toastInfo.sMessage != 0)
         {
-            gCHandle3.Free();
+            messageHandle.Free();
         }
 
-        gCHandle4.Free();
+        infoHandle.Free();
         return true;
     }
 }
