@@ -214,7 +214,7 @@ namespace MLP
 			this.cmdReload.Size = new System.Drawing.Size(88, 16);
 			this.cmdReload.TabIndex = 9;
 			this.cmdReload.Text = "Reload";
-			this.cmdReload.Click += new System.EventHandler(this.button1_Click);
+			this.cmdReload.Click += new System.EventHandler(this.cmdReload_Click);
 			// 
 			// MainForm
 			// 
@@ -730,7 +730,7 @@ namespace MLP
 		}		
 		#endregion
 
-		private void button1_Click(object sender, System.EventArgs e)
+		private void cmdReload_Click(object sender, System.EventArgs e)
 		{
 			
 			// Cancel on either box leaves the capture as it is.
