@@ -273,8 +273,6 @@ namespace MLP
 				{
 					url = "http://www.lantemex.example/mlp/version.txt";
 					System.Net.WebRequest req = System.Net.WebRequest.Create(url);
-					WebProxy p = new WebProxy( "myproxy", 80 );
-					p.BypassProxyOnLocal = true;
 					req.Proxy = WebProxy.GetDefaultProxy();
 					Stream data = req.GetResponse().GetResponseStream();
 					StreamReader reader = new StreamReader(data);
@@ -573,10 +571,10 @@ namespace MLP
 				{
 					// Zero bytes become spaces so the buffer can be scanned and turned into a
 					// string without embedded nulls.
-					if(Convert.ToInt32(e.ReceiveBuffer[i]) == 0) {
+					if(e.ReceiveBuffer[i] == 0) {
 						cRevBuffer[i-40] = ' ';
 					} else {
-						cRevBuffer[i-40] = (char)Convert.ToInt32(e.ReceiveBuffer[i]);
+						cRevBuffer[i-40] = (char)e.ReceiveBuffer[i];
 					}
 				}				
 				if( cRevBuffer[0].Equals('U') & cRevBuffer[1].Equals('B') & cRevBuffer[2].Equals('X') )
