@@ -68,7 +68,7 @@ namespace MLP
 		public bool ParseCommand (string sCommand, string sCommandArg, 
 			object oConversationWnd, out string sResult)
 		{
-			// Ordinal, case-sensitive match on the exact text "/xmlp"; returning false leaves the
+			// Case-sensitive match on the exact text "/xmlp"; returning false leaves the
 			// command unhandled.
 			if(string.Compare(sCommand, "/xmlp") == 0)
 			{
